@@ -30,7 +30,9 @@ namespace SystemCore
         public static string GetFullApplicationPath()
         {
             try {
-                return Process.GetCurrentProcess().MainModule.FileName;
+                // The entry assembly is the running program's own file; under Mono the process
+                // module is the mono runtime instead.
+                return System.Reflection.Assembly.GetEntryAssembly().Location;
             }
             catch (Exception ex) {
                 // Failures are logged and turned into an empty string, so callers must test for
@@ -46,7 +48,7 @@ namespace SystemCore
             try {
                 // The result always ends with a separator, which lets GetFullPath append a
                 // relative path directly without adding one.
-                return CheckLastDirectorySeparatorChar(Path.GetDirectoryName(Process.GetCurrentProcess().MainModule.FileName));
+                return CheckLastDirectorySeparatorChar(AppDomain.CurrentDomain.BaseDirectory);
             }
             catch (Exception ex) {
                 CLog.Error("Get full application directory failed.", ex);
@@ -496,7 +498,7 @@ namespace SystemCore
                 // When you call GetDirectoryName passing, e.g, the string: "C:\Windows",
                 // it will return you "C:" while giving you the string "C:\Windows\" will get you "C:\Windows".
                 // So a fictitious filename is appended to a path without extension.
-                path += (string.IsNullOrEmpty(Path.GetExtension(path)) ? "\\1.ext" : string.Empty);
+                path += (string.IsNullOrEmpty(Path.GetExtension(path)) ? Path.DirectorySeparatorChar + "1.ext" : string.Empty);
                 path = Path.GetDirectoryName(path);
             }
             catch (Exception ex) {
@@ -985,9 +987,9 @@ namespace SystemCore
                 }
 
                 int count = 0;
-                // Both int and uint widen to long, so 0 - keepDays is a plain negative number. For
+                // keepDays is widened to long first, so 0 - keepDays is a plain negative number. For
                 // example, keepDays = 7 gives a cutoff seven days before now.
-                DateTime refTime = DateTime.Now.AddDays(unchecked(0 - keepDays));
+                DateTime refTime = DateTime.Now.AddDays(unchecked(0 - (long)keepDays));
                 foreach (FileInfo fileInfo in arrFileInfoForClear) {
                     // keepDays若为0则清空所有的文件, 否则依照最近写入时间LastWriteTime进行取舍.
                     if (keepDays < 1 || fileInfo.LastWriteTime < refTime) {
