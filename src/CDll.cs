@@ -156,20 +156,19 @@ namespace SystemCore
                 ILGenerator ilGenerator = moduleBuilder.DefineGlobalMethod("MyFunc", MethodAttributes.FamANDAssem | MethodAttributes.Family | MethodAttributes.Static, returnType, parameterTypes).GetILGenerator();
                 if (parameters != null)
                 {
-                    // index counts every entry of parameters, including skipped ones with a null
-                    // Type, while the method's arguments only count the kept ones; for example,
-                    // with parameters {null-Type, int, int}, the loads are Ldarg 1 and Ldarg 2
-                    // instead of 0 and 1.
-                    for (int index = 0; index < parameters.Length; index++)
+                    // argument counts only the kept entries, as the method's arguments do, while
+                    // index also counts skipped ones with a null Type; for example, with
+                    // parameters {null-Type, int, int}, the loads are Ldarg 0 and Ldarg 1.
+                    for (int index = 0, argument = 0; index < parameters.Length; index++)
                     {
                         if (parameters[index].Type == null)
                             continue;
                         // ByRef loads the argument's address with Ldarga, so the native function
                         // receives a pointer to the argument slot of the dynamic method.
                         if (parameters[index].ByRef)
-                            ilGenerator.Emit(OpCodes.Ldarga, index);
+                            ilGenerator.Emit(OpCodes.Ldarga, argument++);
                         else
-                            ilGenerator.Emit(OpCodes.Ldarg, index);
+                            ilGenerator.Emit(OpCodes.Ldarg, argument++);
                     }
                 }
                 // The function pointer is pushed last as a native-sized constant, since Calli
