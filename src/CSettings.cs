@@ -290,6 +290,8 @@ namespace SystemCore
                     // New keys are created as XML-serialized elements, and their value is set
                     // before the element joins the collection.
                     settingElement = new SettingElement(key, SettingsSerializeAs.Xml);
+                    // A new element has no <value> node yet, so it gets an empty one to hold the text.
+                    settingElement.Value.ValueXml = new XmlDocument().CreateElement("value");
                     SetString(settingElement, value);
                     // Add puts the element into the in-memory section. It reaches the file only
                     // when a save runs.
