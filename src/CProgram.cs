@@ -90,7 +90,7 @@ namespace SystemCore
             {
                 if (mutex != null)
                 {
-                    if (HasOneInstance)
+                    if (!HasOneInstance)
                     {
                         mutex.ReleaseMutex();
                     }
