@@ -177,8 +177,9 @@ namespace SystemCore
 				serialPort.StopBits = stopBits;
 				// 获取或设置串行端口的数据流控制协议
 				serialPort.Handshake = handshake;
-				// 获取或设置在 DataReceived 事件发生之前内部输入缓冲区中的字节数
-				serialPort.ReceivedBytesThreshold = receivedBytesThreshold;
+				// 获取或设置在 DataReceived 事件发生之前内部输入缓冲区中的字节数，默认值 1 时不设置
+				if (receivedBytesThreshold != 1)
+					serialPort.ReceivedBytesThreshold = receivedBytesThreshold;
 
 				// 默认的数据到达事件处理
 				onDataReceived = dataReceived;
