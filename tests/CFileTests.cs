@@ -120,16 +120,5 @@ namespace SystemCore.Tests
             Assert.Equal(-1, CFile.GetMaxFileNameIdInSameDirectory(folder, @"log(\d+"));
             Assert.True(LogCapture.TookError());
         }
-
-        [Fact]
-        public void ClearFilesKeepsRecentOnes()
-        {
-            File.WriteAllText(folder + "a.xml", "x");
-            File.WriteAllText(folder + "b.xml", "x");
-            File.SetLastWriteTime(folder + "a.xml", DateTime.Now.AddDays(-3));
-            Assert.Equal(1, CFile.ClearFiles(folder, "*.xml", 2));
-            Assert.Equal(0, CFile.ClearFiles(folder, "*.log", 2));
-            Assert.Equal(new[] { "b.xml" }, Directory.GetFiles(folder).Select(Path.GetFileName).ToArray());
-        }
     }
 }

@@ -106,6 +106,7 @@ namespace SystemCore.Tests
 
             // Zero days keeps nothing of the pattern.
             Assert.Equal(1, CFile.ClearFiles(directory, "*.log", 0));
+            Assert.Equal(0, CFile.ClearFiles(directory, "*.log", 0));
             Assert.Equal(-1, CLog.ClearLogFiles(Path.Combine(directory, "missing"), 1));
         }
 
