@@ -41,7 +41,7 @@ namespace SystemCore.Tests
             Assert.True(a.Write((byte)4));
             var bytes = new byte[8];
             int read = 0;
-            while (read < 4)
+            for (int tries = 0; tries < 10 && read < 4; tries++)
                 read += b.Read(bytes, read, 8 - read, 1000);
             Assert.Equal(new byte[] { 1, 2, 3, 4 }, bytes.Take(4));
 
@@ -53,7 +53,7 @@ namespace SystemCore.Tests
             Assert.True(b.Write('z'));
             var chars = new char[3];
             read = 0;
-            while (read < 3)
+            for (int tries = 0; tries < 10 && read < 3; tries++)
                 read += a.Read(chars, read, 3 - read, 1000);
             Assert.Equal("xyz", new string(chars));
 
