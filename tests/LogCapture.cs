@@ -29,8 +29,7 @@ namespace SystemCore.Tests
         /// <summary>Returns the rendered messages written since the last call, and forgets them.</summary>
         public static string[] Take()
         {
-            string[] messages = appender.PopAllEvents().Select(e => e.Level.Name + " " + e.RenderedMessage).ToArray();
-            return messages;
+            return appender.PopAllEvents().Select(e => e.Level.Name + " " + e.RenderedMessage).ToArray();
         }
 
         /// <summary>True when an entry of ERROR level was written since the last call.</summary>
