@@ -190,10 +190,10 @@ namespace SystemCore
 
 				// 数据到达事件处理
 				if (onDataReceived != null)
-					serialPort.DataReceived += onDataReceived;
+					serialPort.DataReceived += OnDataReceived;
 				// 默认的错误代码到达事件处理
 				if (onErrorReceived != null)
-					serialPort.ErrorReceived += onErrorReceived;
+					serialPort.ErrorReceived += OnErrorReceived;
 				// 默认的pin状态改变事件处理
 				if (onPinChanged != null)
 					serialPort.PinChanged += OnPinChanged;
