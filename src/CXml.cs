@@ -147,7 +147,8 @@ namespace SystemCore
 
         /// <summary>
         /// Writes with the given encoding and with indentation turned on. The same encoding is then
-        /// used to turn the buffer back into a string, so the bytes and the decoding agree.
+        /// used to read the buffer back into a string, without the byte order mark that the writer
+        /// put at its start, so the bytes and the decoding agree.
         /// </summary>
         static string InnerSerialize<XmlObject>(XmlObject xmlObject, System.Text.Encoding encoding)
         {
@@ -168,7 +169,7 @@ namespace SystemCore
                         System.Xml.Serialization.XmlSerializer serializer = new System.Xml.Serialization.XmlSerializer(typeof(XmlObject));
                         serializer.Serialize(writer, xmlObject);
                         ms.Position = 0;
-                        string str = settings.Encoding.GetString(ms.ToArray());
+                        string str = new StreamReader(ms, settings.Encoding).ReadToEnd();
                         if (string.IsNullOrEmpty(str))
                         {
                             CLog.Error("Serialize {0} value failed by xmlObject={1}, encoding={2}.", typeof(XmlObject), xmlObject, encoding);
@@ -238,8 +239,8 @@ namespace SystemCore
 
         /// <summary>
         /// Returns false, without writing anything, when the name is empty, the object is null, or
-        /// serialization gives an empty string. Otherwise the result of CFile.WriteAllText is
-        /// returned.
+        /// serialization gives an empty string. Otherwise the text is written in the same encoding,
+        /// and the result of CFile.WriteAllText is returned.
         /// </summary>
         public static bool Save<XmlObject>(string xmlFileName, XmlObject xmlObject, System.Text.Encoding encoding = null)
         {
@@ -255,7 +256,7 @@ namespace SystemCore
                 return false;
             }
 
-            return CFile.WriteAllText(xmlFileName, str);
+            return CFile.WriteAllText(xmlFileName, str, encoding);
         }
     }
 }

@@ -117,9 +117,16 @@ namespace SystemCore.Tests
 
             string utf8 = CXml.Serialize(order, System.Text.Encoding.UTF8);
             Assert.Contains("encoding=\"utf-8\"", utf8);
+            back = CXml.Deserialize<XmlOrder>(utf8);
+            Assert.Equal((3, "ink"), (back.Id, back.Name));
 
+            // The file is written in the encoding that its declaration names, so XML readers read it.
             Assert.True(CXml.Save(folder + "order.xml", order, System.Text.Encoding.Unicode));
-            Assert.Equal(3, CXml.Load<XmlOrder>(folder + "order.xml").Id);
+            var document = new System.Xml.XmlDocument();
+            document.Load(folder + "order.xml");
+            Assert.Equal(("Order", "ink"), (document.DocumentElement.Name, document.DocumentElement["Name"].InnerText));
+            back = CXml.Load<XmlOrder>(folder + "order.xml");
+            Assert.Equal((3, "ink"), (back.Id, back.Name));
         }
 
         [Fact]
