@@ -453,8 +453,9 @@ namespace SystemCore
             // keeps going after errors. Both paths are quoted so spaces survive.
             string arguments = string.Format("\"{0}\" \"{1}\" /E /Y /C", source, target);
             // Success is judged only by ExecuteShell returning non-empty text, not by xcopy's exit
-            // code.
-            return (!string.IsNullOrEmpty(CProcess.ExecuteShell(@"C:\Windows\System32\xcopy", arguments, true)));
+            // code. xcopy is the one in the system folder; under Mono that folder is empty, so the
+            // name resolves beside the running program.
+            return (!string.IsNullOrEmpty(CProcess.ExecuteShell(Path.Combine(Environment.SystemDirectory, "xcopy"), arguments, true)));
         }
 
         // 移动指定的子目录.

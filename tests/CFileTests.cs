@@ -89,6 +89,31 @@ namespace SystemCore.Tests
         }
 
         [Fact]
+        public void CopyDirectoryCopiesFilesAndSubfoldersThroughXcopy()
+        {
+            string source = folder + "work/", target = folder + "copy";
+            Directory.CreateDirectory(source + "sub");
+            Directory.CreateDirectory(source + "empty");
+            File.WriteAllText(source + "a.txt", "one");
+            File.WriteAllText(source + "b.txt", "two");
+            File.WriteAllText(source + "sub/c.txt", "three");
+
+            Assert.True(CFile.CopyDirectory(source, target));
+            Assert.Equal(new[] { "a.txt", "b.txt" }, Directory.GetFiles(target).Select(Path.GetFileName).OrderBy(n => n));
+            Assert.Equal(new[] { "one", "two", "three" }, new[] { "a.txt", "b.txt", "sub/c.txt" }.Select(n => File.ReadAllText(target + "/" + n)));
+            Assert.True(Directory.Exists(target + "/empty"));
+
+            File.WriteAllText(source + "a.txt", "changed");
+            Assert.True(CFile.CopyDirectory(source, target));
+            Assert.Equal("changed", File.ReadAllText(target + "/a.txt"));
+
+            LogCapture.Take();
+            Assert.False(CFile.CopyDirectory("", target));
+            Assert.False(CFile.CopyDirectory(source, ""));
+            Assert.True(LogCapture.TookError());
+        }
+
+        [Fact]
         public void MissingFilesAndNullContentsGiveTheDefault()
         {
             LogCapture.Take();
