@@ -61,7 +61,9 @@ namespace SystemCore
             if (encoding == null)
                 encoding = DefaultEncoding;
             var iv = AesGetIv();
-            var ivBytes = encoding.GetBytes(iv);
+            // The IV is plain ASCII text, so it is always AesKeyIvLength bytes, whatever the
+            // encoding of the content.
+            var ivBytes = Encoding.ASCII.GetBytes(iv);
             try
             {
                 using (var rm = new RijndaelManaged())
@@ -153,9 +155,11 @@ namespace SystemCore
                 encoding = DefaultEncoding;
             try
             {
-                SHA1CryptoServiceProvider sha1 = new SHA1CryptoServiceProvider();
-                byte[] bytes_sha1_in = encoding.GetBytes(content);
-                return BitConverter.ToString(sha1.ComputeHash(bytes_sha1_in)).Replace("-", "");
+                using (SHA1CryptoServiceProvider sha1 = new SHA1CryptoServiceProvider())
+                {
+                    byte[] bytes_sha1_in = encoding.GetBytes(content);
+                    return BitConverter.ToString(sha1.ComputeHash(bytes_sha1_in)).Replace("-", "");
+                }
             }
             catch (Exception ex) { CLog.Error("SHA1 encrypt ****** failed.", ex); }
             return string.Empty;
@@ -178,9 +182,11 @@ namespace SystemCore
                 encoding = DefaultEncoding;
             try
             {
-                MD5 md5 = MD5.Create();
-                byte[] bytes_md5_in = encoding.GetBytes(content);
-                return BitConverter.ToString(md5.ComputeHash(bytes_md5_in)).Replace("-", "");
+                using (MD5 md5 = MD5.Create())
+                {
+                    byte[] bytes_md5_in = encoding.GetBytes(content);
+                    return BitConverter.ToString(md5.ComputeHash(bytes_md5_in)).Replace("-", "");
+                }
             }
             catch (Exception ex) { CLog.Error("MD5 encrypt ****** failed.", ex); }
             return string.Empty;

@@ -58,6 +58,10 @@ namespace SystemCore
             }
             catch (Exception ex) {
                 WebException webEx = ex as WebException;
+                // The error reply of a non-success status is closed too, which frees its connection.
+                if (webEx != null && webEx.Response != null) {
+                    webEx.Response.Close();
+                }
                 // 如果不是超时才打印出错日志.
                 if (webEx == null || webEx.Status != WebExceptionStatus.Timeout) {
                     CLog.Error("Get HttpWebResponse failed by requestUri={0}.", ex, requestUri);
@@ -137,6 +141,7 @@ namespace SystemCore
 
         private static bool AddHeaders(HttpWebRequest webRequest, string requestUri, Dictionary<string, string> headers)
         {
+            bool addHeadersSuccess = true;
             foreach (KeyValuePair<string, string> header in headers) {
                 // Entries with an empty key or value are skipped silently.
                 if (!string.IsNullOrEmpty(header.Key) && !string.IsNullOrEmpty(header.Value)) {
@@ -147,13 +152,13 @@ namespace SystemCore
                     }
                     catch (Exception ex) {
                         CLog.Error("Set HttpWebRequest Headers error: name={0}, value={1} when requestUri={2}.", ex, header.Key, header.Value, requestUri);
-                        // The first failing header stops the loop, so later headers are not added.
+                        // A failing header is left out and the later headers are still added.
                         // ProcessRequest ignores this result and sends the request anyway.
-                        return false;
+                        addHeadersSuccess = false;
                     }
                 }
             }
-            return true;
+            return addHeadersSuccess;
         }
 
         private static bool PostRequest(HttpWebRequest webRequest, string requestUri, string postParameter, string postContentType, Encoding encoding, Dictionary<string, string> headers)
@@ -182,9 +187,9 @@ namespace SystemCore
                         if (!string.IsNullOrEmpty(strBag)) {
                             strBag += ", ";
                         }
-                        // Header values are written to the trace log in clear text, for example
-                        // "[Authorization]=..." entries.
-                        strBag += "[" + header.Key + "]=" + header.Value;
+                        // Header values can carry credentials, so the trace log names the headers
+                        // only, for example "[Authorization]=******".
+                        strBag += "[" + header.Key + "]=******";
                     }
                 }
             }

@@ -36,6 +36,10 @@ namespace SystemCore
                 {
                     process.StartInfo = info;
                     process.Start();
+                    // Nothing is written to a redirected input, so it is closed at once and the
+                    // program reads its end instead of waiting for input.
+                    if (redirectStandardInput)
+                        process.StandardInput.Close();
 
                     // Output is read to its end before waiting. Waiting first could hang if the
                     // child fills the pipe buffer and blocks on writing. Standard error is not
@@ -84,7 +88,8 @@ namespace SystemCore
         {
             try
             {
-                // The comparison is made on lower-cased names, so matching ignores case.
+                // The comparison is made on lower-cased names, so matching ignores case. A process
+                // name lacks the executable's ".exe" extension, so a file name with it matches too.
                 fileName = CFile.GetFileName(fileName).ToLower();
 
                 var processes = Process.GetProcesses();
@@ -94,7 +99,8 @@ namespace SystemCore
                     {
                         // Only the first process with a matching name is killed. Other copies keep
                         // running.
-                        if (process.ProcessName.ToLower() == fileName)
+                        string processName = process.ProcessName.ToLower();
+                        if (processName == fileName || processName + ".exe" == fileName)
                         {
                             process.Kill();
                             break;

@@ -116,6 +116,7 @@ namespace SystemCore.Tests
             Assert.Equal("hello, 世界", CCrypto.AesDecrypt(secret, "key-1"));
             Assert.NotEqual("hello, 世界", CCrypto.AesDecrypt(secret, "key-2"));
             Assert.Equal("long", CCrypto.AesDecrypt(CCrypto.AesEncrypt("long", "a key longer than sixteen"), "a key longer than sixteen"));
+            Assert.Equal("hello, 世界", CCrypto.AesDecrypt(CCrypto.AesEncrypt("hello, 世界", "key-1", System.Text.Encoding.Unicode), "key-1", System.Text.Encoding.Unicode));
 
             Assert.Equal("A9993E364706816ABA3E25717850C26C9CD0D89D", CCrypto.Sha1Encrypt("abc"));
             Assert.Equal("900150983CD24FB0D6963F7D28E17F72", CCrypto.Md5Encrypt("abc"));

@@ -65,6 +65,13 @@ namespace SystemCore.Tests
             Assert.Equal("POST|application/json||{\"Id\":3,\"Name\":\"n\"}",
                 CHttpWeb.ProcessRequest(root + "json", new { Id = 3, Name = "n" }));
             Assert.Equal("POST|text/plain||x", CHttpWeb.ProcessRequest(root + "text", "x", "text/plain"));
+
+            // The trace log names a posted request's headers without their values.
+            LogCapture.Take();
+            Assert.Equal("POST|text/plain||x", CHttpWeb.ProcessRequest(root + "text", "x", "text/plain", 0, null, new Dictionary<string, string> { { "Authorization", "Bearer s3cret" } }));
+            string[] log = LogCapture.Take();
+            Assert.Contains(log, m => m.Contains("[Authorization]=******"));
+            Assert.DoesNotContain(log, m => m.Contains("s3cret"));
         }
 
         [Fact]

@@ -65,6 +65,11 @@ namespace SystemCore.Tests
             Assert.True(CProcess.ExecuteShell("/bin/sh", "-c \"echo $((6*7))\"", out result));
             Assert.Equal("42\n", result);
 
+            // A redirected input is closed, so a program that reads it to its end finishes.
+            var reader = System.Threading.Tasks.Task.Run(() => CProcess.ExecuteShell("/bin/sh", "-c \"cat; echo done\"", true));
+            Assert.True(reader.Wait(10000));
+            Assert.Equal("done\n", reader.Result);
+
             LogCapture.Take();
             Assert.False(CProcess.ExecuteShell(TestFolder.Create() + "missing", "", out result));
             Assert.Equal(string.Empty, result);
@@ -79,13 +84,15 @@ namespace SystemCore.Tests
             string program = TestFolder.Create() + name;
             File.Copy("/bin/sleep", program);
 
-            using (Process process = Process.Start(new ProcessStartInfo(program, "30") { UseShellExecute = false }))
-            {
-                Thread.Sleep(300);
-                Assert.False(process.HasExited);
-                Assert.True(CProcess.KillShell(program.ToUpper()));
-                Assert.True(process.WaitForExit(5000));
-            }
+            // Named in other case, or as its file with the executable's extension.
+            foreach (string given in new[] { program.ToUpper(), program + ".exe" })
+                using (Process process = Process.Start(new ProcessStartInfo(program, "30") { UseShellExecute = false }))
+                {
+                    Thread.Sleep(300);
+                    Assert.False(process.HasExited);
+                    Assert.True(CProcess.KillShell(given));
+                    Assert.True(process.WaitForExit(5000));
+                }
             // No process of that name is left: still true.
             Assert.True(CProcess.KillShell(name));
         }
