@@ -175,13 +175,14 @@ namespace SystemCore
             }
             fromLength = (uint)fromArray.Length;
             toLength = (uint)toArray.Length;
-            if (fromIndex >= fromLength)
+            // Index 0 is the start of any array, so an empty one passes with nothing to copy.
+            if (fromIndex > 0 && fromIndex >= fromLength)
             {
                 CLog.Error("The fromIndex({0}) is greater than or equal fromArray 1 dimension length({1}) in Copy({2}).",
                     fromIndex, fromLength, nameForLog);
                 return false;
             }
-            if (toIndex >= toLength)
+            if (toIndex > 0 && toIndex >= toLength)
             {
                 CLog.Error("The toIndex({0}) is greater than or equal toArray 1 dimension length({1}) in Copy({2}).",
                     toIndex, toLength, nameForLog);
@@ -366,25 +367,26 @@ namespace SystemCore
             fromLength2 = (uint)fromArray.GetLength(0);
             toLength1 = (uint)toArray.GetLength(1);
             toLength2 = (uint)toArray.GetLength(0);
-            if (fromIndex1 >= fromLength1)
+            // Index 0 is the start of any array, so an empty one passes with nothing to copy.
+            if (fromIndex1 > 0 && fromIndex1 >= fromLength1)
             {
                 CLog.Error("The fromIndex({0}) is greater than or equal fromArray 1 dimension length({1}) in Copy({2}).",
                     fromIndex1, fromLength1, nameForLog);
                 return false;
             }
-            if (fromIndex2 >= fromLength2)
+            if (fromIndex2 > 0 && fromIndex2 >= fromLength2)
             {
                 CLog.Error("The fromIndex({0}) is greater than or equal fromArray 2 dimension length({1}) in Copy({2}).",
                     fromIndex2, fromLength2, nameForLog);
                 return false;
             }
-            if (toIndex1 >= toLength1)
+            if (toIndex1 > 0 && toIndex1 >= toLength1)
             {
                 CLog.Error("The toIndex({0}) is greater than or equal toArray 1 dimension length({1}) in Copy({2}).",
                     toIndex1, toLength1, nameForLog);
                 return false;
             }
-            if (toIndex2 >= toLength2)
+            if (toIndex2 > 0 && toIndex2 >= toLength2)
             {
                 CLog.Error("The toIndex({0}) is greater than or equal toArray 2 dimension length({1}) in Copy({2}).",
                     toIndex2, toLength2, nameForLog);
@@ -556,13 +558,14 @@ namespace SystemCore
             }
             fromLength2 = (uint)fromArray.Length;
             toLength2 = (uint)toArray.Length;
-            if (fromIndex2 >= fromLength2)
+            // Index 0 is the start of any array, so an empty one passes with nothing to copy.
+            if (fromIndex2 > 0 && fromIndex2 >= fromLength2)
             {
                 CLog.Error("The fromIndex({0}) is greater than or equal fromArray 2 dimension length({1}) in Copy({2}).",
                     fromIndex2, fromLength2, nameForLog);
                 return false;
             }
-            if (toIndex2 >= toLength2)
+            if (toIndex2 > 0 && toIndex2 >= toLength2)
             {
                 CLog.Error("The toIndex({0}) is greater than or equal toArray 2 dimension length({1}) in Copy({2}).",
                     toIndex2, toLength2, nameForLog);

@@ -148,12 +148,10 @@ namespace SystemCore
 
             try
             {
-                AssemblyName assemblyName = new AssemblyName();
-                assemblyName.Name = "InvokeFun";
-                ModuleBuilder moduleBuilder = AppDomain.CurrentDomain.DefineDynamicAssembly(assemblyName, AssemblyBuilderAccess.Run).DefineDynamicModule("InvokeDll");
-                // Each call defines a new dynamic assembly and module, so repeated invocations
-                // keep adding assemblies to the current AppDomain.
-                ILGenerator ilGenerator = moduleBuilder.DefineGlobalMethod("MyFunc", MethodAttributes.FamANDAssem | MethodAttributes.Family | MethodAttributes.Static, returnType, parameterTypes).GetILGenerator();
+                // Each call defines a dynamic method, which is freed once it is no longer
+                // referenced, so repeated invocations add nothing that stays in the AppDomain.
+                DynamicMethod method = new DynamicMethod("MyFunc", returnType, parameterTypes, typeof(CDll).Module);
+                ILGenerator ilGenerator = method.GetILGenerator();
                 if (parameters != null)
                 {
                     // argument counts only the kept entries, as the method's arguments do, while
@@ -186,11 +184,10 @@ namespace SystemCore
                 // convention would corrupt the stack.
                 ilGenerator.EmitCalli(OpCodes.Calli, CallingConvention.StdCall, returnType, parameterTypes);
                 ilGenerator.Emit(OpCodes.Ret);
-                moduleBuilder.CreateGlobalFunctions();
 
                 // The native function runs here; any exception, including one from argument
                 // conversion, is logged and the method returns null.
-                object result = moduleBuilder.GetMethod("MyFunc").Invoke(null, parameterValues);
+                object result = method.Invoke(null, parameterValues);
                 CLog.Verbose("Invoke {0} method and get {1} from {2} library.", methodName, result, fullFileName);
                 return result;
             }

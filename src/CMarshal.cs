@@ -329,7 +329,7 @@ namespace SystemCore
 
                 // A failure stops the loop. Elements before it have already been written, so the
                 // block is left partly filled.
-                if (!StructureToPtr<TStructure>(ref structures[i], index))
+                if (!StructureToPtr<TStructure>(ref structures[i], index, deleteOld))
                 {
                     return false;
                 }

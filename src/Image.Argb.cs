@@ -23,9 +23,17 @@ namespace SystemCore
 
         private Bitmap bitmap;
 
+        // Pins Buffer while a pointer to it is handed out, so the garbage collector cannot move it.
+        private GCHandle bufferHandle;
+
         public CArgbImage()
         {
 
+        }
+
+        ~CArgbImage()
+        {
+            this.FreeBufferPtr();
         }
 
         public CArgbImage(Size size, bool hasAlpha = false)
@@ -74,8 +82,9 @@ namespace SystemCore
                 return false;
             }
 
-            // The held bitmap no longer matches the new buffer, so it is released first.
+            // The held bitmap and pointer no longer match the new buffer, so they are released first.
             this.DisposeImage();
+            this.FreeBufferPtr();
 
             this.Size = new Size(width, height);
             if (bufferSize > 0)
@@ -111,16 +120,26 @@ namespace SystemCore
             return this.Buffer.Length;
         }
 
-        public unsafe IntPtr GetBufferPtr()
+        public IntPtr GetBufferPtr()
         {
-            fixed (byte* ptr = this.Buffer)
-            {
-                return new IntPtr(ptr);
-            }
+            // The buffer stays pinned until it is replaced or cleared, so the pointer stays valid
+            // after the call returns. An empty buffer has no address.
+            if (this.IsValidBuffer == false)
+                return IntPtr.Zero;
+            if (!this.bufferHandle.IsAllocated)
+                this.bufferHandle = GCHandle.Alloc(this.Buffer, GCHandleType.Pinned);
+            return this.bufferHandle.AddrOfPinnedObject();
+        }
+
+        private void FreeBufferPtr()
+        {
+            if (this.bufferHandle.IsAllocated)
+                this.bufferHandle.Free();
         }
 
         public void ClearBuffer()
         {
+            this.FreeBufferPtr();
             this.Buffer = new byte[0];
         }
 
@@ -161,8 +180,7 @@ namespace SystemCore
             if (this.IsValidSize == false || this.IsValidBuffer == false || this.bitSize < DefaultBitSize)
                 return null;
 
-            // DefaultAlpha is only read when alpha is mapped to no position but the call still
-            // takes the ARGB branch; with no alpha index the colour is built as opaque.
+            // DefaultAlpha is the alpha of every pixel when alpha is mapped to no position.
             byte pixelAlpha = this.DefaultAlpha;
             byte pixelRed = 0;
             byte pixelGreen = 0;
@@ -210,7 +228,7 @@ namespace SystemCore
                         if (bitAlphaIndex > -1)
                             this.bitmap.SetPixel(w, h, Color.FromArgb(pixelAlpha, pixelRed, pixelGreen, pixelBlue));
                         else
-                            this.bitmap.SetPixel(w, h, Color.FromArgb(pixelRed, pixelGreen, pixelBlue));
+                            this.bitmap.SetPixel(w, h, Color.FromArgb(pixelAlpha, pixelRed, pixelGreen, pixelBlue));
                     }
                     catch (Exception ex)
                     {

@@ -57,6 +57,7 @@ namespace SystemCore.Tests
             Assert.Equal(new[] { 1, 2, 3, 4, 5 }, from.ToArray1());
             Assert.Equal(new[] { 2.0, 4.0 }, new[] { 1, 2 }.ToArray1(i => i * 2.0));
             Assert.Equal(new[] { 3, 0 }, ((Array)new object[] { 3, "y" }).ToArray1(o => (int)o));
+            Assert.Empty(new int[0].ToArray1());
 
             LogCapture.Take();
             Assert.False(from.Copy(to, "index", 1, 5, 0));
@@ -74,6 +75,7 @@ namespace SystemCore.Tests
             Assert.Equal(new[,] { { "1", "2", "3" }, { "4", "5", "6" } }, grid.ToArray2(i => i.ToString()));
             Assert.Equal(new[,] { { 1L, 2L } }, ((Array)new object[,] { { 1L, 2L } }).ToArray2(o => (long)o));
             Assert.Null(((Array)new int[2]).ToArray2(o => (int)o));
+            Assert.Equal(2, new int[2, 0].ToArray2().GetLength(0));
 
             // Dimension 1 is the inner index, dimension 2 the outer: copy one column and one row
             // from [1, 1] to [0, 0].
@@ -92,6 +94,7 @@ namespace SystemCore.Tests
             Assert.NotSame(jagged[0], copy[0]);
             Assert.Equal(new[] { "3" }, jagged.ToArray2X(i => i.ToString())[1]);
             Assert.Equal(new[] { 9 }, ((Array)new object[] { new object[] { 9 } }).ToArray2X(o => (int)o)[0]);
+            Assert.Empty(new[] { new int[0] }.ToArray2X()[0]);
 
             int[][] part = { new int[2], new int[2], new int[2] };
             Assert.True(jagged.Copy(part, "jagged", 1, 1, 1, 0, 0, 1));

@@ -90,6 +90,14 @@ namespace SystemCore.Tests
             // Without alpha the fourth byte stays unread on an RGB buffer.
             Assert.Equal(255, rgb.CreateImage(TArgbBitOrder.Red, TArgbBitOrder.Green, TArgbBitOrder.Blue, TArgbBitOrder.Alpha).GetPixel(1, 0).A);
 
+            // The buffer's address holds through a collection, which moves an unpinned new buffer.
+            // It is kept on the heap only, where it pins nothing itself.
+            var pinned = new CArgbImage(2, 2);
+            long[] address = new long[1];
+            new Action(() => address[0] = (long)pinned.GetBufferPtr())();
+            GC.Collect();
+            Assert.Equal(address[0], (long)pinned.GetBufferPtr());
+
             rgb.Clear();
             Assert.Null(rgb.CreateImage());
             Assert.False(rgb.CreateBuffer(0, 1));

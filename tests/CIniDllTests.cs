@@ -88,6 +88,12 @@ namespace SystemCore.Tests
                 var withSkipped = new[] { new CDllParameter { Value = 99 } }.Concat(parameters).ToArray();
                 Assert.Equal(81.0, dll.InvokeMedhod("pow", withSkipped, typeof(double)));
 
+                // Repeated calls leave no dynamic assembly behind in the AppDomain.
+                int dynamicAssemblies = AppDomain.CurrentDomain.GetAssemblies().Count(a => a.IsDynamic);
+                for (int i = 0; i < 3; i++)
+                    Assert.Equal(81.0, dll.InvokeMedhod("pow", parameters, typeof(double)));
+                Assert.Equal(dynamicAssemblies, AppDomain.CurrentDomain.GetAssemblies().Count(a => a.IsDynamic));
+
                 // ByRef hands the function the address of the argument.
                 var frexp = new[]
                 {
