@@ -31,6 +31,11 @@ namespace SystemCore
 		private SerialPinChangedEventHandler onPinChanged = null;
 
 		/// <summary>
+		/// 以最近一次成功打开的设置重新打开
+		/// </summary>
+		private Func<bool> reopen = null;
+
+		/// <summary>
 		/// 构造
 		/// </summary>
 		public CSerialPort()
@@ -96,8 +101,7 @@ namespace SystemCore
 		{
 			get
 			{
-				// An empty name stands for no port here; it is what Reopen passes to Open after a
-				// failed attempt, and Open then rejects it.
+				// An empty name stands for no port here.
 				if (serialPort == null)
 					return string.Empty;
 				try
@@ -215,6 +219,9 @@ namespace SystemCore
 						writeBufferSize, writeTimeout,
 						parity, dataBits, stopBits, handshake,
 						receivedBytesThreshold, dataReceived, errorReceived, pinChanged);
+					// Reopen opens the port again with these same settings and handlers.
+					reopen = () => Open(portName, baudRate, readBufferSize, readTimeout, writeBufferSize, writeTimeout,
+						parity, dataBits, stopBits, handshake, receivedBytesThreshold, dataReceived, errorReceived, pinChanged);
 					return true;
 				}
 				else
@@ -265,21 +272,17 @@ namespace SystemCore
 			if (IsOpen)
 				return true;
 
-			// The name must be read before the loop, because each Open starts with Disconnect,
-			// which drops the port and leaves PortName empty.
-			string portName = PortName;
-
 			// 反复侦查打开
 			uint reopenCount;
 			// With MaxReopenCount = 3 and ReopenInterval = 1000, a dead port costs at least 3
-			// seconds before giving up. Each attempt calls Open with the name alone, so every
-			// other setting and handler takes its default value.
+			// seconds before giving up. Each attempt calls Open with the name, settings and
+			// handlers of the last successful Open.
 			for (reopenCount = 0; reopenCount < MaxReopenCount; reopenCount++)
 			{
 				// 侦查前的间距
 				System.Threading.Thread.Sleep((int)ReopenInterval);
 				// 侦查打开
-				if (Open(portName))
+				if (reopen())
 					return true;
 			}
 
@@ -365,7 +368,8 @@ namespace SystemCore
 		{
 			// This returns the timeout in force before the call, so it can be put back later. A
 			// positive timeout replaces it; zero or a negative value keeps the port's own timeout.
-			// It returns -1 when the property cannot be read.
+			// It returns int.MinValue when the property cannot be read, since -1 is the infinite
+			// timeout.
 			try
 			{
 				int oldReadTimeout = serialPort.ReadTimeout;
@@ -376,7 +380,7 @@ namespace SystemCore
 			catch (Exception e)
 			{
 				CLog.Error("Set new read timeout failed: {0}.", e, timeout);
-				return -1;
+				return int.MinValue;
 			}
 		}
 
@@ -389,7 +393,7 @@ namespace SystemCore
 		{
 			// There is nothing to restore when the timeout was never changed (timeout < 1) or the
 			// old value could not be read.
-			if (oldTimeout == -1 || timeout < 1)
+			if (oldTimeout == int.MinValue || timeout < 1)
 				return;
 			try
 			{ serialPort.ReadTimeout = oldTimeout; }
@@ -549,9 +553,9 @@ namespace SystemCore
 			if (!IsOpen)
 			{
 				CLog.Error("Open serial port {0} first for reading byte.", portName);
-				// A closed port returns 0 here but -1 on a read failure, so callers cannot tell a
-				// closed port from a zero byte.
-				return 0;
+				// A closed port returns -1, as a read failure does, so it is never taken for a
+				// zero byte.
+				return -1;
 			}
 
 			int oldReadTimeout = SetNewReadTimeout(timeout);
@@ -615,8 +619,8 @@ namespace SystemCore
 			if (!IsOpen)
 			{
 				CLog.Error("Open serial port {0} first for reading char.", portName);
-				// As with ReadByte, a closed port yields 0 while a failed read yields -1.
-				return 0;
+				// As with ReadByte, a closed port yields -1, as a failed read does.
+				return -1;
 			}
 
 			int oldReadTimeout = SetNewReadTimeout(timeout);
@@ -782,7 +786,7 @@ namespace SystemCore
 			catch (Exception e)
 			{
 				CLog.Error("Set new write timeout failed: {0}.", e, timeout);
-				return -1;
+				return int.MinValue;
 			}
 		}
 
@@ -794,7 +798,7 @@ namespace SystemCore
 		private void SetOldWriteTimeout(int oldTimeout, int timeout)
 		{
 			// Skipped under the same two conditions as the read-side restore.
-			if (oldTimeout == -1 || timeout < 1)
+			if (oldTimeout == int.MinValue || timeout < 1)
 				return;
 			try
 			{ serialPort.WriteTimeout = oldTimeout; }

@@ -523,14 +523,14 @@ namespace SystemCore
         /// <param name="key">The key of the setting item which will get value from settings.</param>
         /// <param name="defaultValue">Input a default value when failed.</param>
         /// <returns>Return the DateTime value for the specified key of setting item or return the specified default value if failed.</returns>
-        public DateTime GetValue(string key, DateTime defaultValue) { return GetValue(key, defaultValue, Convert.ToDateTime); }
+        public DateTime GetValue(string key, DateTime defaultValue) { return GetValue(key, defaultValue, text => DateTime.Parse(text, null, System.Globalization.DateTimeStyles.RoundtripKind)); }
         /// <summary>
         /// Set the DateTime value for the specified key into settings.
         /// </summary>
         /// <param name="key">The key of the setting item which will be set the value.</param>
         /// <param name="value">The value which will be set to the specified key in settings.</param>
         /// <returns>Return a value indicating whether the setting item was set value successfully.</returns>
-        public bool SetValue(string key, DateTime value) { return SetString(key, value.ToString()); }
+        public bool SetValue(string key, DateTime value) { return SetString(key, value.ToString("o")); }
 
         /// <summary>
         /// Get the decimal value for the specified key from settings.

@@ -1,6 +1,7 @@
 using System;
 using System.Data;
 using System.Data.SqlClient;
+using System.Linq;
 using System.Threading;
 
 //功能：数据库操作代码，用于对SQL数据库进行连接、关闭和查询等操作。
@@ -220,6 +221,25 @@ namespace SystemCore
             // Only SqlException triggers a reconnect and retry. Other exceptions, such as argument
             // errors, end the operation on the first attempt.
             return e is SqlException && Reconnect();
+        }
+
+        // Drops the rows after the first rowCount rows of the table.
+        private static void RemoveRowsAfter(DataTable dataTable, int rowCount)
+        {
+            while (dataTable.Rows.Count > rowCount)
+            {
+                dataTable.Rows.RemoveAt(dataTable.Rows.Count - 1);
+            }
+        }
+
+        // Drops the rows after the first rowCounts[i] rows of each table i; a table added since
+        // keeps none.
+        private static void RemoveRowsAfter(DataSet dataSet, int[] rowCounts)
+        {
+            for (int i = 0; i < dataSet.Tables.Count; i++)
+            {
+                RemoveRowsAfter(dataSet.Tables[i], i < rowCounts.Length ? rowCounts[i] : 0);
+            }
         }
 
         //获取SqlParameter类型的参数，数据库的参数。
@@ -521,6 +541,9 @@ namespace SystemCore
             // not the values after execution.
             string sqlLog = GetExecuteSqlLog(parameters);
 
+            // The rows held before the select, which a retry keeps, and no more.
+            int oldRowCount = dataTable.Rows.Count;
+
             // At most two attempts. The second runs only when the first threw a SqlException and
             // Reconnect succeeded.
             for (uint tryCount = 0; tryCount < 2; tryCount++)
@@ -589,6 +612,8 @@ namespace SystemCore
                                 CLog.Error(string.Format("Select dataTable failed by SQL={0}.", sql) + sqlLog, exception);
                                 break;
                             }
+                            // Rows that the failed attempt added are dropped, so the retry adds them once.
+                            RemoveRowsAfter(dataTable, oldRowCount);
                         }
                     }
                 }
@@ -647,6 +672,9 @@ namespace SystemCore
 
             string sqlLog = GetExecuteSqlLog(parameters);
 
+            // The rows each table held before the select, which a retry keeps, and no more.
+            int[] oldRowCounts = dataSet.Tables.Cast<DataTable>().Select(oldTable => oldTable.Rows.Count).ToArray();
+
             for (uint tryCount = 0; tryCount < 2; tryCount++)
             {
                 using (SqlCommand command = connection.CreateCommand())
@@ -704,6 +732,8 @@ namespace SystemCore
                                 CLog.Error(string.Format("Select dataSet failed by SQL={0}.", sql) + sqlLog, exception);
                                 break;
                             }
+                            // Rows that the failed attempt added are dropped, so the retry adds them once.
+                            RemoveRowsAfter(dataSet, oldRowCounts);
                         }
                     }
                 }
@@ -887,6 +917,9 @@ namespace SystemCore
             // in the result log written after execution.
             string storedProcedureLog = GetExecuteStoredProcedureLog(storedProcedure, parameters);
 
+            // The rows held before the select, which a retry keeps, and no more.
+            int oldRowCount = dataTable.Rows.Count;
+
             for (uint tryCount = 0; tryCount < 2; tryCount++)
             {
                 using (SqlCommand command = connection.CreateCommand())
@@ -944,6 +977,8 @@ namespace SystemCore
                                 CLog.Error(string.Format("Select dataTable failed by storedProcedure={0}.", storedProcedure) + storedProcedureLog, exception);
                                 break;
                             }
+                            // Rows that the failed attempt added are dropped, so the retry adds them once.
+                            RemoveRowsAfter(dataTable, oldRowCount);
                         }
                     }
                 }
@@ -998,6 +1033,9 @@ namespace SystemCore
             }
 
             string storedProcedureLog = GetExecuteStoredProcedureLog(storedProcedure, parameters);
+
+            // The rows each table held before the select, which a retry keeps, and no more.
+            int[] oldRowCounts = dataSet.Tables.Cast<DataTable>().Select(oldTable => oldTable.Rows.Count).ToArray();
 
             for (uint tryCount = 0; tryCount < 2; tryCount++)
             {
@@ -1054,6 +1092,8 @@ namespace SystemCore
                                 CLog.Error(string.Format("Select dataSet failed by storedProcedure={0}.", storedProcedure) + storedProcedureLog, exception);
                                 break;
                             }
+                            // Rows that the failed attempt added are dropped, so the retry adds them once.
+                            RemoveRowsAfter(dataSet, oldRowCounts);
                         }
                     }
                 }

@@ -87,6 +87,27 @@ namespace SystemCore.Tests
             Assert.Equal(-1, b.ReadByte(200));
         }
 
+        /// <summary>Shows the port underneath, as a derived class sees it.</summary>
+        private class PortView : CSerialPort
+        {
+            public SerialPort Inner { get { return Port; } }
+        }
+
+        [Fact]
+        public void PerCallTimeoutsLastOneCallOnly()
+        {
+            b.Dispose();
+            using (var view = new PortView())
+            {
+                Assert.True(view.Open(nameB));
+                Assert.Equal(-1, view.ReadByte(200));
+                Assert.Equal(SerialPort.InfiniteTimeout, view.Inner.ReadTimeout);
+                Assert.True(view.Write("x", 200));
+                Assert.Equal(SerialPort.InfiniteTimeout, view.Inner.WriteTimeout);
+                Assert.Equal('x', a.ReadChar(1000));
+            }
+        }
+
         [Fact]
         public void InvalidArgumentsAndClosedPortsAreRefused()
         {
@@ -106,7 +127,7 @@ namespace SystemCore.Tests
             Assert.Equal(string.Empty, a.PortName);
             Assert.False(a.Write("x"));
             Assert.False(a.WriteLine("x"));
-            Assert.Equal(0, a.ReadByte());
+            Assert.Equal(-1, a.ReadByte());
             Assert.Null(a.ReadExisting());
             b.Dispose();
             Assert.False(b.IsOpen);

@@ -181,46 +181,115 @@ namespace SystemCore.Tests
             Assert.False(dead.Connect(""));
         }
 
-        [Fact]
-        public void ReconnectGivesUpAfterMaxReconnectCount()
+        /// <summary>
+        /// A relay of the test's own between the library and the stand-in; it can cut the stand-in's
+        /// next reply once, after a number of bytes.
+        /// </summary>
+        private sealed class Relay
         {
-            // A relay of the test's own between the library and the stand-in, closed mid-session.
-            var relay = new TcpListener(IPAddress.Loopback, 0);
-            relay.Start();
-            var target = new SqlConnectionStringBuilder(connectionString);
-            string[] hostPort = target.DataSource.Split(',');
-            var sockets = new System.Collections.Concurrent.ConcurrentBag<TcpClient>();
-            new Thread(() =>
+            private readonly TcpListener listener = new TcpListener(IPAddress.Loopback, 0);
+            private readonly System.Collections.Concurrent.ConcurrentBag<TcpClient> sockets = new System.Collections.Concurrent.ConcurrentBag<TcpClient>();
+            private int cutAfter = -1;
+
+            public Relay(SqlConnectionStringBuilder target)
             {
+                string[] hostPort = target.DataSource.Split(',');
+                listener.Start();
+                new Thread(() =>
+                {
+                    try
+                    {
+                        while (true)
+                        {
+                            TcpClient client = listener.AcceptTcpClient();
+                            var server = new TcpClient(hostPort[0], int.Parse(hostPort[1]));
+                            sockets.Add(client);
+                            sockets.Add(server);
+                            new Thread(() => { try { client.GetStream().CopyTo(server.GetStream()); } catch (Exception) { } }) { IsBackground = true }.Start();
+                            new Thread(() => Pump(server, client)) { IsBackground = true }.Start();
+                        }
+                    }
+                    catch (Exception) { }
+                }) { IsBackground = true }.Start();
+                target.DataSource = "127.0.0.1," + ((IPEndPoint)listener.LocalEndpoint).Port;
+                target.Pooling = false;
+                target.ConnectTimeout = 2;
+            }
+
+            /// <summary>The stand-in's next reply stops after this many bytes, and both sides are closed.</summary>
+            public void CutNextReplyAfter(int bytes)
+            {
+                cutAfter = bytes;
+            }
+
+            private void Pump(TcpClient server, TcpClient client)
+            {
+                var buffer = new byte[4096];
                 try
                 {
-                    while (true)
+                    int read;
+                    while ((read = server.GetStream().Read(buffer, 0, buffer.Length)) > 0)
                     {
-                        TcpClient client = relay.AcceptTcpClient();
-                        var server = new TcpClient(hostPort[0], int.Parse(hostPort[1]));
-                        sockets.Add(client);
-                        sockets.Add(server);
-                        new Thread(() => { try { client.GetStream().CopyTo(server.GetStream()); } catch (Exception) { } }) { IsBackground = true }.Start();
-                        new Thread(() => { try { server.GetStream().CopyTo(client.GetStream()); } catch (Exception) { } }) { IsBackground = true }.Start();
+                        if (cutAfter >= 0 && read > cutAfter)
+                        {
+                            client.GetStream().Write(buffer, 0, cutAfter);
+                            cutAfter = -1;
+                            client.Close();
+                            server.Close();
+                            return;
+                        }
+                        if (cutAfter >= 0)
+                            cutAfter -= read;
+                        client.GetStream().Write(buffer, 0, read);
                     }
                 }
                 catch (Exception) { }
-            }) { IsBackground = true }.Start();
+            }
 
-            target.DataSource = "127.0.0.1," + ((IPEndPoint)relay.LocalEndpoint).Port;
-            target.Pooling = false;
-            target.ConnectTimeout = 2;
+            public void Stop()
+            {
+                listener.Stop();
+                foreach (TcpClient socket in sockets)
+                    socket.Close();
+            }
+        }
+
+        [Fact]
+        public void ReconnectGivesUpAfterMaxReconnectCount()
+        {
+            // Closed mid-session.
+            var target = new SqlConnectionStringBuilder(connectionString);
+            var relay = new Relay(target);
             var relayed = new CSqlDatabase { MaxReconnectCount = 3, ReconnectInterval = 200 };
             Assert.True(relayed.Connect(target.ConnectionString));
             Assert.NotNull(relayed.SelectDataTableSql("SELECT 1 AS one"));
 
             relay.Stop();
-            foreach (TcpClient socket in sockets)
-                socket.Close();
             var watch = Stopwatch.StartNew();
             Assert.Null(relayed.SelectDataTableSql("SELECT 1 AS one"));
             Assert.True(watch.ElapsedMilliseconds >= 3 * 200, "waited " + watch.ElapsedMilliseconds + " ms");
             Assert.False(relayed.IsConnected);
+        }
+
+        [Fact]
+        public void ReconnectAfterAPartReadFillsTheRowsOnce()
+        {
+            Assert.True(db.ExecuteSql("WITH RECURSIVE n(i) AS (SELECT 1 UNION ALL SELECT i + 1 FROM n WHERE i < 2000) " +
+                "INSERT INTO " + table + " SELECT i, 'name ' || i, i FROM n").Value);
+            var target = new SqlConnectionStringBuilder(connectionString);
+            var relay = new Relay(target);
+            var relayed = new CSqlDatabase { MaxReconnectCount = 3, ReconnectInterval = 50 };
+            Assert.True(relayed.Connect(target.ConnectionString));
+
+            var rows = new DataTable();
+            relay.CutNextReplyAfter(20000);
+            Assert.True(relayed.SelectDataTableSql("SELECT id, name, price FROM " + table, rows).Value);
+            Assert.Equal(2000, rows.Rows.Count);
+            var set = new DataSet();
+            relay.CutNextReplyAfter(20000);
+            Assert.True(relayed.SelectDataSetSql("SELECT id, name, price FROM " + table, set).Value);
+            Assert.Equal(2000, set.Tables[0].Rows.Count);
+            relay.Stop();
         }
 
         private static int FreePort()
