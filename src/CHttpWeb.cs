@@ -180,16 +180,16 @@ namespace SystemCore
             // containing a newline starts on its own line instead.
             string strCrlfInline = postParameter.Contains("\n") ? string.Empty : "   ";
             string strCrlf = string.IsNullOrEmpty(strCrlfInline) ? "\r\n" : " ";
-            string strBag = string.Empty;
+            string strHeaders = string.Empty;
             if (headers != null) {
                 foreach (KeyValuePair<string, string> header in headers) {
                     if (!string.IsNullOrEmpty(header.Key) && !string.IsNullOrEmpty(header.Value)) {
-                        if (!string.IsNullOrEmpty(strBag)) {
-                            strBag += ", ";
+                        if (!string.IsNullOrEmpty(strHeaders)) {
+                            strHeaders += ", ";
                         }
                         // Header values can carry credentials, so the trace log names the headers
                         // only, for example "[Authorization]=******".
-                        strBag += "[" + header.Key + "]=******";
+                        strHeaders += "[" + header.Key + "]=******";
                     }
                 }
             }
@@ -198,13 +198,13 @@ namespace SystemCore
                 requestStream.Write(bytes, 0, bytes.Length);
                 CLog.Trace("Post HttpWebRequest by requestUri={0}, postContentType={1}, contentLength={2}, encoding={3}.\r\n{4}Post Parameter is:{5}{6}.\r\n{7}Headers is:{8}{9}.",
                           requestUri, postContentType, webRequest.ContentLength, encoding,
-                          strCrlfInline, strCrlf, postParameter, strCrlfInline, strCrlf, strBag);
+                          strCrlfInline, strCrlf, postParameter, strCrlfInline, strCrlf, strHeaders);
                 postRequestSuccess = true;
             }
             catch (Exception ex) {
                 CLog.Error("Post HttpWebRequest failed by requestUri={0}, postContentType={1}, contentLength={2}, encoding={3}.\r\n{4}Post Parameter is:{5}{6}.\r\n{7}Headers is:{8}{9}.",
                            ex, requestUri, postContentType, webRequest.ContentLength, encoding,
-                           strCrlfInline, strCrlf, postParameter, strCrlfInline, strCrlf, strBag);
+                           strCrlfInline, strCrlf, postParameter, strCrlfInline, strCrlf, strHeaders);
             }
             // The request stream must be closed before GetResponse, so it is closed on both the
             // success and the failure path.

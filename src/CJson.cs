@@ -231,26 +231,26 @@ namespace SystemCore
                 return default(JsonObject);
             }
             //----------------------------------------
-            string smallCehck = jsonValue.Contains("\n") ? String.Empty : "   ";
-            string enterCheck = String.IsNullOrEmpty(smallCehck) ? "\r\n" : " ";
+            string strCrlfInline = jsonValue.Contains("\n") ? String.Empty : "   ";
+            string strCrlf = String.IsNullOrEmpty(strCrlfInline) ? "\r\n" : " ";
             //----------------------------------------
             try
             {
-                JsonObject karm = default(JsonObject);
+                JsonObject result = default(JsonObject);
                 if (settings == null)
-                    karm = JsonConvert.DeserializeObject<JsonObject>(jsonValue);
+                    result = JsonConvert.DeserializeObject<JsonObject>(jsonValue);
                 else
-                    karm = JsonConvert.DeserializeObject<JsonObject>(jsonValue, settings);
+                    result = JsonConvert.DeserializeObject<JsonObject>(jsonValue, settings);
                 //----------------------------------------
-                if (karm == null)
-                    CLog.Error("Deserialize {0} object failed.\r\n{1}JsonValue is:{2}{3}.", typeof(JsonObject), smallCehck, enterCheck, jsonValue);
+                if (result == null)
+                    CLog.Error("Deserialize {0} object failed.\r\n{1}JsonValue is:{2}{3}.", typeof(JsonObject), strCrlfInline, strCrlf, jsonValue);
                 else
-                    CLog.Verbose("Deserialize {0} object.\r\n{1}JsonValue is:{2}{3}.", typeof(JsonObject), smallCehck, enterCheck, jsonValue);
-                return karm;
+                    CLog.Verbose("Deserialize {0} object.\r\n{1}JsonValue is:{2}{3}.", typeof(JsonObject), strCrlfInline, strCrlf, jsonValue);
+                return result;
             }
             catch (Exception e)
             {
-                CLog.Error("Deserialize {0} object failed.\r\n{1}JsonValue is:{2}{3}.", e, typeof(JsonObject), smallCehck, enterCheck, jsonValue);
+                CLog.Error("Deserialize {0} object failed.\r\n{1}JsonValue is:{2}{3}.", e, typeof(JsonObject), strCrlfInline, strCrlf, jsonValue);
                 return default(JsonObject);
             }
         }
@@ -281,9 +281,9 @@ namespace SystemCore
                 {
                     // Same layout rule as in Deserialize: put a line break before multi-line
                     // output, or indent single-line output.
-                    string smallCehck = jsonValue.Contains("\n") ? String.Empty : "   ";
-                    string enterCheck = String.IsNullOrEmpty(smallCehck) ? "\r\n" : " ";
-                    CLog.Verbose("Serialize {0} value by jsonObject={1}.\r\n{2}Result is:{3}{4}.", typeof(JsonObject), jsonObject, smallCehck, enterCheck, jsonValue);
+                    string strCrlfInline = jsonValue.Contains("\n") ? String.Empty : "   ";
+                    string strCrlf = String.IsNullOrEmpty(strCrlfInline) ? "\r\n" : " ";
+                    CLog.Verbose("Serialize {0} value by jsonObject={1}.\r\n{2}Result is:{3}{4}.", typeof(JsonObject), jsonObject, strCrlfInline, strCrlf, jsonValue);
                 }
                 return jsonValue;
             }

@@ -21,8 +21,8 @@ namespace SystemCore
 
             // Single-line XML is indented and kept on the same log line. Multi-line XML starts on
             // a new line after "XmlValue is:".
-            string headlog = xmlValue.Contains("\n") ? string.Empty : "   ";
-            string endlog = string.IsNullOrEmpty(headlog) ? "\r\n" : " ";
+            string strCrlfInline = xmlValue.Contains("\n") ? string.Empty : "   ";
+            string strCrlf = string.IsNullOrEmpty(strCrlfInline) ? "\r\n" : " ";
             try
             {
                 using (StringReader sr = new StringReader(xmlValue))
@@ -40,11 +40,11 @@ namespace SystemCore
                         object ret = serializer.Deserialize(txtReader);
                         if (ret == null)
                         {
-                            CLog.Error("Deserialize {0} object failed when ignoreNamespace={1}.\r\n{2}XmlValue is:{3}{4}.", type, ignoreNamespace, headlog, endlog, xmlValue);
+                            CLog.Error("Deserialize {0} object failed when ignoreNamespace={1}.\r\n{2}XmlValue is:{3}{4}.", type, ignoreNamespace, strCrlfInline, strCrlf, xmlValue);
                         }
                         else
                         {
-                            CLog.Verbose("Deserialize {0} object when ignoreNamespace={1}.\r\n{2}XmlValue is:{3}{4}.", type, ignoreNamespace, headlog, endlog, xmlValue);
+                            CLog.Verbose("Deserialize {0} object when ignoreNamespace={1}.\r\n{2}XmlValue is:{3}{4}.", type, ignoreNamespace, strCrlfInline, strCrlf, xmlValue);
                         }
                         return ret;
                     }
@@ -52,7 +52,7 @@ namespace SystemCore
             }
             catch (Exception e)
             {
-                CLog.Error("Deserialize {0} object failed when ignoreNamespace={1}.\r\n{2}XmlValue is:{3}{4}.", e, type, ignoreNamespace, headlog, endlog, xmlValue);
+                CLog.Error("Deserialize {0} object failed when ignoreNamespace={1}.\r\n{2}XmlValue is:{3}{4}.", e, type, ignoreNamespace, strCrlfInline, strCrlf, xmlValue);
                 return null;
             }
         }
@@ -70,8 +70,8 @@ namespace SystemCore
                 return default(XmlObject);
             }
 
-            string headlog = xmlValue.Contains("\n") ? string.Empty : "   ";
-            string endlog = string.IsNullOrEmpty(headlog) ? "\r\n" : " ";
+            string strCrlfInline = xmlValue.Contains("\n") ? string.Empty : "   ";
+            string strCrlf = string.IsNullOrEmpty(strCrlfInline) ? "\r\n" : " ";
             try
             {
                 using (StringReader sr = new StringReader(xmlValue))
@@ -84,11 +84,11 @@ namespace SystemCore
                         XmlObject ret = (XmlObject)serializer.Deserialize(txtReader);
                         if (ret == null)
                         {
-                            CLog.Error("Deserialize {0} object failed when ignoreNamespace={1}.\r\n{2}XmlValue is:{3}{4}.", typeof(XmlObject), ignoreNamespace, headlog, endlog, xmlValue);
+                            CLog.Error("Deserialize {0} object failed when ignoreNamespace={1}.\r\n{2}XmlValue is:{3}{4}.", typeof(XmlObject), ignoreNamespace, strCrlfInline, strCrlf, xmlValue);
                         }
                         else
                         {
-                            CLog.Verbose("Deserialize {0} object when ignoreNamespace={1}.\r\n{2}XmlValue is:{3}{4}.", typeof(XmlObject), ignoreNamespace, headlog, endlog, xmlValue);
+                            CLog.Verbose("Deserialize {0} object when ignoreNamespace={1}.\r\n{2}XmlValue is:{3}{4}.", typeof(XmlObject), ignoreNamespace, strCrlfInline, strCrlf, xmlValue);
                         }
                         return ret;
                     }
@@ -96,7 +96,7 @@ namespace SystemCore
             }
             catch (Exception e)
             {
-                CLog.Error("Deserialize {0} object failed when ignoreNamespace={1}.\r\n{2}XmlValue is:{3}{4}.", e, typeof(XmlObject), ignoreNamespace, headlog, endlog, xmlValue);
+                CLog.Error("Deserialize {0} object failed when ignoreNamespace={1}.\r\n{2}XmlValue is:{3}{4}.", e, typeof(XmlObject), ignoreNamespace, strCrlfInline, strCrlf, xmlValue);
                 return default(XmlObject);
             }
         }
@@ -130,9 +130,9 @@ namespace SystemCore
                         }
                         else
                         {
-                            string headlog = str.Contains("\n") ? string.Empty : "   ";
-                            string endlog = string.IsNullOrEmpty(headlog) ? "\r\n" : " ";
-                            CLog.Verbose("Serialize {0} value by xmlObject={1}.\r\n{2}Result is:{3}{4}.", typeof(XmlObject), xmlObject, headlog, endlog, str);
+                            string strCrlfInline = str.Contains("\n") ? string.Empty : "   ";
+                            string strCrlf = string.IsNullOrEmpty(strCrlfInline) ? "\r\n" : " ";
+                            CLog.Verbose("Serialize {0} value by xmlObject={1}.\r\n{2}Result is:{3}{4}.", typeof(XmlObject), xmlObject, strCrlfInline, strCrlf, str);
                         }
                         return str;
                     }
@@ -176,9 +176,9 @@ namespace SystemCore
                         }
                         else
                         {
-                            string headlog = str.Contains("\n") ? string.Empty : "   ";
-                            string endlog = string.IsNullOrEmpty(headlog) ? "\r\n" : " ";
-                            CLog.Verbose("Serialize {0} value by xmlObject={1}, encoding={2}.\r\n{3}Result is:{4}{5}.", typeof(XmlObject), xmlObject, encoding, headlog, endlog, str);
+                            string strCrlfInline = str.Contains("\n") ? string.Empty : "   ";
+                            string strCrlf = string.IsNullOrEmpty(strCrlfInline) ? "\r\n" : " ";
+                            CLog.Verbose("Serialize {0} value by xmlObject={1}, encoding={2}.\r\n{3}Result is:{4}{5}.", typeof(XmlObject), xmlObject, encoding, strCrlfInline, strCrlf, str);
                         }
                         return str;
                     }
