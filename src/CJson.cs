@@ -17,7 +17,7 @@ namespace SystemCore
     /// </summary>
     public static class CJson
     {
-        #region Operations from CJValue to other types object.
+        #region Operations from JToken to other types object.
 
         /// <summary>
         /// Anything that is not a JToken, null included, gives default(TValue) with no log entry.
@@ -204,7 +204,7 @@ namespace SystemCore
         }
         #endregion
 
-        #region Operations from JsonObject to SJson and from SJson to JsonObject.
+        #region Operations from JsonObject to JSON text and from JSON text to JsonObject.
 
         /// <summary>
         /// Serializes non-public instance fields and properties with camelCase names. Only these
