@@ -15,7 +15,7 @@ namespace SystemCore
         private Thread thread = null;
 
         //线程的运行标记：由启动和停止操作修改，volatile关键字确保其他线程读取到最新值。
-        private volatile bool threadRuning = false;
+        private volatile bool threadRunning = false;
 
         //释放线程操作对象。
         public virtual void Dispose()
@@ -34,7 +34,7 @@ namespace SystemCore
         //返回线程是否正在运行。
         public bool IsRunning
         {
-            get { return threadRuning; }
+            get { return threadRunning; }
         }
 
         //返回线程是否已经启动。
@@ -79,7 +79,7 @@ namespace SystemCore
         }
 
         //开始线程。
-        private bool Start(ThreadStart onStart1, ParameterizedThreadStart onStart2, object parameter, string name, bool isBackground, int maxStackSize)
+        private bool Start(ThreadStart onStart, ParameterizedThreadStart onParameterizedStart, object parameter, string name, bool isBackground, int maxStackSize)
         {
             // Any earlier thread is stopped and waited for first, so one instance never drives two
             // threads.
@@ -91,23 +91,23 @@ namespace SystemCore
             maxStackSize = Math.Max(0, maxStackSize);
 
             // Set before Start so the new thread's first check of IsRunning already sees true.
-            threadRuning = true;
+            threadRunning = true;
 
             try
             {
-                if (onStart1 != null)
+                if (onStart != null)
                 {
-                    thread = new Thread(onStart1, maxStackSize);//无参数的线程。
+                    thread = new Thread(onStart, maxStackSize);//无参数的线程。
                 }
                 else
                 {
-                    thread = new Thread(onStart2, maxStackSize);//有参数的线程。
+                    thread = new Thread(onParameterizedStart, maxStackSize);//有参数的线程。
                 }
 
                 thread.Name = threadName;//线程的名称。
                 thread.IsBackground = isBackground;//线程的后台标记：不会影响程序的前台退出。
 
-                if (onStart1 != null)
+                if (onStart != null)
                 {
                     thread.Start();//线程的无参数启动。
 
@@ -122,7 +122,7 @@ namespace SystemCore
             }
             catch (Exception e)
             {
-                if (onStart1 != null)
+                if (onStart != null)
                 {
                     CLog.Error("Start thread {0} failed.", e, threadName);
                 }
@@ -168,7 +168,7 @@ namespace SystemCore
         {
             // Only the flag changes. The thread ends when its own loop reads false; nothing here
             // interrupts it.
-            threadRuning = false;
+            threadRunning = false;
         }
 
         //等待线程汇入，即自然结束。
