@@ -494,12 +494,12 @@ namespace SystemCore
 			for (reopenCount = 0; reopenCount < 2; reopenCount++)
 				try
 				{
-					int bytes = serialPort.Read(buffer, offset, count);
-					if (bytes > 0)
+					int chars = serialPort.Read(buffer, offset, count);
+					if (chars > 0)
 					{
 						SetOldReadTimeout(oldReadTimeout, timeout);
-						CLog.Trace("Read chars by serial port {0}: {1} chars.", portName, bytes);
-						return bytes;
+						CLog.Trace("Read chars by serial port {0}: {1} chars.", portName, chars);
+						return chars;
 					}
 				}
 				catch (Exception e)
@@ -599,11 +599,11 @@ namespace SystemCore
 			}
 
 			char[] buffer = new char[count];
-			int bytes = Read(buffer, 0, count, timeout);
-			if (bytes < 1)
+			int chars = Read(buffer, 0, count, timeout);
+			if (chars < 1)
 				return null;
 			// Trimmed to the chars actually read; null when nothing arrives.
-			Array.Resize(ref buffer, bytes);
+			Array.Resize(ref buffer, chars);
 
 			return buffer;
 		}
@@ -778,10 +778,10 @@ namespace SystemCore
 			// Same swap-and-restore contract as the read timeout, applied to WriteTimeout.
 			try
 			{
-				int oldReadTimeout = serialPort.WriteTimeout;
+				int oldWriteTimeout = serialPort.WriteTimeout;
 				if (timeout > 0)
 					serialPort.WriteTimeout = timeout;
-				return oldReadTimeout;
+				return oldWriteTimeout;
 			}
 			catch (Exception e)
 			{
@@ -829,7 +829,7 @@ namespace SystemCore
 				return false;
 			}
 
-			int oldReadTimeout = SetNewWriteTimeout(timeout);
+			int oldWriteTimeout = SetNewWriteTimeout(timeout);
 			int reopenCount;
 			for (reopenCount = 0; reopenCount < 2; reopenCount++)
 				try
@@ -837,7 +837,7 @@ namespace SystemCore
 					// SerialPort.Write blocks until all count bytes are queued or the write
 					// timeout passes; there is no partial-success result, only true or false.
 					serialPort.Write(buffer, offset, count);
-					SetOldWriteTimeout(oldReadTimeout, timeout);
+					SetOldWriteTimeout(oldWriteTimeout, timeout);
 					CLog.Trace("Write bytes by serial port {0}: {1} bytes.", portName, count);
 					return true;
 				}
@@ -850,7 +850,7 @@ namespace SystemCore
 						break;
 					}
 				}
-			SetOldWriteTimeout(oldReadTimeout, timeout);
+			SetOldWriteTimeout(oldWriteTimeout, timeout);
 			return false;
 		}
 
@@ -901,13 +901,13 @@ namespace SystemCore
 				return false;
 			}
 
-			int oldReadTimeout = SetNewWriteTimeout(timeout);
+			int oldWriteTimeout = SetNewWriteTimeout(timeout);
 			int reopenCount;
 			for (reopenCount = 0; reopenCount < 2; reopenCount++)
 				try
 				{
 					serialPort.Write(buffer, offset, count);
-					SetOldWriteTimeout(oldReadTimeout, timeout);
+					SetOldWriteTimeout(oldWriteTimeout, timeout);
 					CLog.Trace("Write chars by serial port {0}: {1} chars.", portName, count);
 					return true;
 				}
@@ -920,7 +920,7 @@ namespace SystemCore
 						break;
 					}
 				}
-			SetOldWriteTimeout(oldReadTimeout, timeout);
+			SetOldWriteTimeout(oldWriteTimeout, timeout);
 			return false;
 		}
 
@@ -962,7 +962,7 @@ namespace SystemCore
 				return false;
 			}
 
-			int oldReadTimeout = SetNewWriteTimeout(timeout);
+			int oldWriteTimeout = SetNewWriteTimeout(timeout);
 			int reopenCount;
 			for (reopenCount = 0; reopenCount < 2; reopenCount++)
 				try
@@ -970,7 +970,7 @@ namespace SystemCore
 					// The text is not checked here. Null or encoding errors surface as exceptions,
 					// which go through the same stop-or-reopen rule.
 					serialPort.Write(text);
-					SetOldWriteTimeout(oldReadTimeout, timeout);
+					SetOldWriteTimeout(oldWriteTimeout, timeout);
 					CLog.Trace("Write text by serial port {0}.", portName);
 					return true;
 				}
@@ -983,7 +983,7 @@ namespace SystemCore
 						break;
 					}
 				}
-			SetOldWriteTimeout(oldReadTimeout, timeout);
+			SetOldWriteTimeout(oldWriteTimeout, timeout);
 			return false;
 		}
 
@@ -1002,14 +1002,14 @@ namespace SystemCore
 				return false;
 			}
 
-			int oldReadTimeout = SetNewWriteTimeout(timeout);
+			int oldWriteTimeout = SetNewWriteTimeout(timeout);
 			int reopenCount;
 			for (reopenCount = 0; reopenCount < 2; reopenCount++)
 				try
 				{
 					// The port's NewLine sequence is appended after the text.
 					serialPort.WriteLine(text);
-					SetOldWriteTimeout(oldReadTimeout, timeout);
+					SetOldWriteTimeout(oldWriteTimeout, timeout);
 					CLog.Trace("Write line text by serial port {0}.", portName);
 					return true;
 				}
@@ -1022,7 +1022,7 @@ namespace SystemCore
 						break;
 					}
 				}
-			SetOldWriteTimeout(oldReadTimeout, timeout);
+			SetOldWriteTimeout(oldWriteTimeout, timeout);
 			return false;
 		}
 
