@@ -325,11 +325,11 @@ namespace SystemCore
             for (int i = 0; i < structures.Length; i++)
             {
                 // 取得指標位置 = 指定位置 + 一個構造體的大小 * 索引值
-                IntPtr index = (IntPtr)(structurePtr.ToInt64() + SizeOf<TStructure>() * i);
+                IntPtr elementPtr = (IntPtr)(structurePtr.ToInt64() + SizeOf<TStructure>() * i);
 
                 // A failure stops the loop. Elements before it have already been written, so the
                 // block is left partly filled.
-                if (!StructureToPtr<TStructure>(ref structures[i], index, deleteOld))
+                if (!StructureToPtr<TStructure>(ref structures[i], elementPtr, deleteOld))
                 {
                     return false;
                 }
@@ -365,9 +365,9 @@ namespace SystemCore
             for (int i = 0; i < structures.Length; i++)
             {
                 // 取得指標位置 = 指定位置 + 一個構造體的大小 * 索引值
-                IntPtr index = (IntPtr)(structurePtr.ToInt64() + SizeOf<TStructure>() * i);
+                IntPtr elementPtr = (IntPtr)(structurePtr.ToInt64() + SizeOf<TStructure>() * i);
 
-                if (!StructureToPtr<TStructure>(ref structures[i], index))
+                if (!StructureToPtr<TStructure>(ref structures[i], elementPtr))
                 {
                     // 釋放非受控記憶體
                     FreeHGlobal(structurePtr);

@@ -8,9 +8,9 @@ namespace SystemCore
         {
             // The difference is taken in UTC so that the local time zone and daylight saving never
             // shift the stamp.
-            TimeSpan cha = (System.DateTime.UtcNow - new DateTime(1970, 1, 1, 0, 0, 0, DateTimeKind.Utc));
+            TimeSpan elapsed = (System.DateTime.UtcNow - new DateTime(1970, 1, 1, 0, 0, 0, DateTimeKind.Utc));
             // The cast drops fractional seconds, so 1.9 s after the epoch gives 1.
-            return (int)cha.TotalSeconds;
+            return (int)elapsed.TotalSeconds;
         }
 
         /// <summary>
