@@ -95,7 +95,6 @@ namespace SystemCore
                 return false;
             }
 
-            #region Try 1
             // Opening the file, reading the top-level section and the fallback lookups below all
             // have to succeed for the load to count; any thrown exception returns false straight
             // away.
@@ -137,7 +136,6 @@ namespace SystemCore
             // configuration.Save.
             if (settings != null)
                 return true;
-            #endregion
 
             // Reached only when all three lookups returned null. The configuration stays open and
             // assigned while settings stays null, so reads and writes fail their guards but
@@ -195,7 +193,7 @@ namespace SystemCore
             {
                 // Get returns null for an unknown key, so a key is "present" exactly when an
                 // element exists. Its value may still be empty.
-                return settings.Settings.Get(key) == null ? false : true;
+                return settings.Settings.Get(key) != null;
             }
             catch (Exception ex)
             {
