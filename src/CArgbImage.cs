@@ -225,10 +225,7 @@ namespace SystemCore
                     // filled.
                     try
                     {
-                        if (bitAlphaIndex > -1)
-                            this.bitmap.SetPixel(w, h, Color.FromArgb(pixelAlpha, pixelRed, pixelGreen, pixelBlue));
-                        else
-                            this.bitmap.SetPixel(w, h, Color.FromArgb(pixelAlpha, pixelRed, pixelGreen, pixelBlue));
+                        this.bitmap.SetPixel(w, h, Color.FromArgb(pixelAlpha, pixelRed, pixelGreen, pixelBlue));
                     }
                     catch (Exception ex)
                     {
