@@ -106,9 +106,7 @@ namespace SystemCore
             }
             if (encoding == null)
                 encoding = DefaultEncoding;
-            string fixContent = content;
-            fixContent = fixContent.Replace('_', '/');
-            fixContent = fixContent.Replace('-', '+');
+            string fixContent = content.Replace('_', '/').Replace('-', '+');
             try
             {
                 var encryptBytes = Convert.FromBase64String(fixContent);

@@ -90,8 +90,7 @@ namespace SystemCore
         public static byte[] FromUInt16ToBigEndian(UInt16 value)
         {
             byte[] bytes = new byte[sizeof(UInt16)];
-            bool res = FromUInt16ToBigEndian(value, bytes, 0);
-            return res ? bytes : null;
+            return FromUInt16ToBigEndian(value, bytes, 0) ? bytes : null;
         }
         public static bool FromUInt32ToBigEndian(UInt32 value, byte[] buffer, int index = 0)
         {
@@ -111,8 +110,7 @@ namespace SystemCore
         public static byte[] FromUInt32ToBigEndian(UInt32 value)
         {
             byte[] bytes = new byte[sizeof(UInt32)];
-            bool res = FromUInt32ToBigEndian(value, bytes, 0);
-            return res ? bytes : null;
+            return FromUInt32ToBigEndian(value, bytes, 0) ? bytes : null;
         }
         public static bool FromUInt64ToBigEndian(UInt64 value, byte[] buffer, int index = 0)
         {
@@ -136,8 +134,7 @@ namespace SystemCore
         public static byte[] FromUInt64ToBigEndian(UInt64 value)
         {
             byte[] bytes = new byte[sizeof(UInt64)];
-            bool res = FromUInt64ToBigEndian(value, bytes, 0);
-            return res ? bytes : null;
+            return FromUInt64ToBigEndian(value, bytes, 0) ? bytes : null;
         }
 
         /// Byte order little-endian from / to other type ///
@@ -213,8 +210,7 @@ namespace SystemCore
         public static byte[] FromUInt16ToLittleEndian(UInt16 value)
         {
             byte[] bytes = new byte[sizeof(UInt16)];
-            bool res = FromUInt16ToLittleEndian(value, bytes, 0);
-            return res ? bytes : null;
+            return FromUInt16ToLittleEndian(value, bytes, 0) ? bytes : null;
         }
         public static bool FromUInt32ToLittleEndian(UInt32 value, byte[] buffer, int index = 0)
         {
@@ -235,8 +231,7 @@ namespace SystemCore
         public static byte[] FromUInt32ToLittleEndian(UInt32 value)
         {
             byte[] bytes = new byte[sizeof(UInt32)];
-            bool res = FromUInt32ToLittleEndian(value, bytes, 0);
-            return res ? bytes : null;
+            return FromUInt32ToLittleEndian(value, bytes, 0) ? bytes : null;
         }
         public static bool FromUInt64ToLittleEndian(UInt64 value, byte[] buffer, int index = 0)
         {
@@ -260,8 +255,7 @@ namespace SystemCore
         public static byte[] FromUInt64ToLittleEndian(UInt64 value)
         {
             byte[] bytes = new byte[sizeof(UInt64)];
-            bool res = FromUInt64ToLittleEndian(value, bytes, 0);
-            return res ? bytes : null;
+            return FromUInt64ToLittleEndian(value, bytes, 0) ? bytes : null;
         }
     }
 }

@@ -400,8 +400,7 @@ namespace SystemCore
         public static MethodInfo GetMethodInfo<TObject>(this TObject methodObject, string methodName, params object[] parameters)
         {
             // This passes its own label so that log entries name GetMethodInfo.
-            var methodInfo = methodObject.GetMethodInfo(methodName, "GetMethodInfo()", parameters);
-            return methodInfo;
+            return methodObject.GetMethodInfo(methodName, "GetMethodInfo()", parameters);
         }
 
         /// <summary>
